@@ -46,17 +46,19 @@ namespace KNmCgrcaBD
 
             // A login result of 1 is treated as failure and surfaces as a COMException carrying
             // the service's error text. A login that fails on communication or timeout returns 0
-            // and so does not throw here.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // with the integer 0 as its output, and surfaces the same way with the error's message.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// The endpoint values are kept so a later reconnect can build the same channel again; the
-        /// previous channel is replaced without being closed.
+        /// previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            if (com != null)
+                ((IClientChannel)com).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmCgrcaWCF>(valueA, valueB).Channel;
@@ -72,7 +74,7 @@ namespace KNmCgrcaBD
             {
                 var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result comes back to COM as DBNull rather than a null reference; the
-                // retry paths below keep the same mapping.
+                // retry path below keeps the same mapping.
                 return Result == null ? DBNull.Value : Result;
             }
             catch (FaultException exf)
@@ -89,11 +91,9 @@ namespace KNmCgrcaBD
                 var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return Result == null ? DBNull.Value : Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exf)
             {
-                InicializaServer();
-                var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return Result == null ? DBNull.Value : Result;
+                throw new COMException(exf.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -546,17 +546,9 @@ namespace KNmCgrcaBD
                 pDataOUT = _DataOut;
                 return i;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exf)
             {
-                InicializaServer();
-                object[] _DataIN;
-                object[] _DataOut;
-
-                _DataIN = (object[])pDataIN;
-
-                int i = com.EjecutarSQL(_DataIN, out _DataOut, out pStError);
-                pDataOUT = _DataOut;
-                return i;
+                throw new COMException(exf.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

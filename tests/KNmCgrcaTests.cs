@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmCgrcaBD;
@@ -11,6 +12,7 @@ public class KNmCgrcaTests : IDisposable
     readonly int port;
     ServiceHost host;
     readonly KNmCgrca gateway = new KNmCgrca();
+    const string Slow = "WITH RECURSIVE c(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM c WHERE i < 5000000) SELECT count(*) FROM c";
 
     public KNmCgrcaTests()
     {
@@ -33,6 +35,16 @@ public class KNmCgrcaTests : IDisposable
         string error;
         Assert.Equal(0, gateway.ProgramLogin(new object[] { user, "secret" }, out data, out error));
         return (object[])data;
+    }
+
+    /// <summary>Makes the next call time out while the server still runs it, then signs in again.</summary>
+    void TimeOut(Action call)
+    {
+        var channel = (IContextChannel)typeof(KNmCgrca).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gateway);
+        channel.OperationTimeout = TimeSpan.FromSeconds(0.2);
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(call).Message);
+        gateway.Set_Appserver("localhost", port.ToString());
+        Login();
     }
 
     [Fact]
@@ -69,6 +81,10 @@ public class KNmCgrcaTests : IDisposable
         parameters = "pen";
         appServer.AS_Execute("items", "DELETE FROM items WHERE name = ?", ref parameters, ref ownerData);
         Assert.Equal(1, appServer.AS_DataRequest("items", new object[] { "1", "3" }));
+        gateway.EjecutarSQL(new object[] { "CREATE VIEW slow AS " + Slow }, out none, out error);
+        gateway.EjecutarSQL(new object[] { "CREATE TRIGGER slow_items AFTER INSERT ON items BEGIN SELECT * FROM slow; END" }, out none, out error);
+        TimeOut(() => appServer.AS_ApplyUpdates("items", "5;pad", 0, out count, ref ownerData));
+        Assert.Equal(1, appServer.AS_DataRequest("items", new object[] { "5" }));
     }
 
     [Fact]
@@ -91,6 +107,10 @@ public class KNmCgrcaTests : IDisposable
         Assert.Equal(gateway.GenerarRMT(new object[] { "x", 1 }) + 1, gateway.GenerarRMT(new object[] { "y", 2 }));
         Assert.Equal(1, gateway.EjecutarSQL(new object[] { "SELEC 1" }, out data, out error));
         Assert.Contains("syntax error", error);
+        gateway.EjecutarSQL(new object[] { "CREATE TABLE once (n)" }, out data, out error);
+        TimeOut(() => gateway.EjecutarSQL(new object[] { "INSERT INTO once " + Slow }, out data, out error));
+        gateway.EjecutarSQL(new object[] { "SELECT count(*) FROM once" }, out data, out error);
+        Assert.Equal(new object[] { "1" }, data);
     }
 
     [Fact]
