@@ -7,7 +7,7 @@ namespace KNmCgrcaBD
     [ComVisible(true), Guid("EC7FABEC-960D-4CC9-BBA8-52C0567F2189")]
     public interface IServerGateway
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -30,8 +30,8 @@ namespace KNmCgrcaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         #region Connect_System
 
@@ -42,7 +42,7 @@ namespace KNmCgrcaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A login result of 1 is treated as failure and surfaces as a COMException carrying
             // the service's error text. A login that fails on communication or timeout returns 0
@@ -55,13 +55,13 @@ namespace KNmCgrcaBD
         /// The endpoint values are kept so a later reconnect can build the same channel again; the
         /// previous channel is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             if (com != null)
                 ((IClientChannel)com).Abort();
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmCgrcaWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmCgrcaWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
