@@ -175,7 +175,7 @@ namespace KNmCgrcaBD
 
             try
             {
-                return (com.AS_DataRequest(ProviderName, _Data));
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (FaultException exf)
             {
@@ -185,7 +185,7 @@ namespace KNmCgrcaBD
             {
                 InicializaServer();
 
-                return (com.AS_DataRequest(ProviderName, _Data));
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (TimeoutException exf)
             {
@@ -471,8 +471,7 @@ namespace KNmCgrcaBD
             try
             {
                 object[] _Data = (object[])pDataIN;
-                int i = com.GenerarRMT(_Data);
-                return i;
+                return com.GenerarRMT(_Data);
             }
             catch (FaultException exf)
             {
@@ -565,7 +564,7 @@ namespace KNmCgrcaBD
         {
             if (com != null)
             {
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
